@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
+using DorbeVex.Common;
 
 namespace DorbeVex.Integration.Ace
 {
