@@ -126,6 +126,12 @@ static int callback(CALLBACKPROC proc, ULONG type, ULONG code, ULONG op, sACEArc
     return call(proc, &c, answer);
 }
 
+/* Reports an error; returns the call's result code, or 255 when the callback cancels. */
+static int error(ULONG type, ULONG code, ULONG op, sACEArchiveDataStruc *archive, void *pointer, int result)
+{
+    return callback(global->ErrorCallbackProc, type, code, op, archive, pointer, NULL) ? 255 : result;
+}
+
 static int progress(ULONG op, sACEArchiveDataStruc *archive, sACEFileDataStruc *file, DWORDLONG done)
 {
     sACEProgressDataStruc p = { 0 };
@@ -178,7 +184,7 @@ static int add_file(FILE *out, const char *name, sACEAddStruc *add, sACEArchiveD
     if (!in || fstat(fileno(in), &st) != 0) {
         if (in)
             fclose(in);
-        return callback(global->ErrorCallbackProc, 2, 584, 4, archive, &file, NULL) ? 255 : 5;
+        return error(2, 584, 4, archive, &file, 5);
     }
     file.Size = st.st_size;
     if (callback(global->StateCallbackProc, 2, 1040, 4, archive, &file, NULL)) {
@@ -219,7 +225,7 @@ static int add_file(FILE *out, const char *name, sACEAddStruc *add, sACEArchiveD
     }
     deflateEnd(&z);
     if (ferror(in))
-        result = callback(global->ErrorCallbackProc, 2, 584, 4, archive, &file, NULL) ? 255 : 6;
+        result = error(2, 584, 4, archive, &file, 6);
     fclose(in);
 
     file.CRC32 = crc;
@@ -244,16 +250,14 @@ int ACEAdd(char *archiveName, sACEAddStruc *add)
 
     if (!global)
         return 128;
-    if (add->SFXName && *add->SFXName) {
-        sACECallbackPointerStruc c = { 5, 640, 4, global, &archive, add->SFXName };
-        return call(global->ErrorCallbackProc, &c, NULL) ? 255 : 5;
-    }
+    if (add->SFXName && *add->SFXName)
+        return error(5, 640, 4, &archive, add->SFXName, 5);
     if (callback(global->StateCallbackProc, 1, 1024, 4, &archive, NULL, NULL))
         return 255;
 
     FILE *out = fopen(archiveName, "wb");
     if (!out)
-        return callback(global->ErrorCallbackProc, 1, 546, 4, &archive, NULL, NULL) ? 255 : 7;
+        return error(1, 546, 4, &archive, NULL, 7);
     uint32_t length = 0;
     if (add->MainComment && global->Comment.Buf)
         length = strnlen(global->Comment.Buf, global->Comment.BufSize);
@@ -285,7 +289,7 @@ static int extract_file(FILE *in, sACEExtractStruc *extract, sACEArchiveDataStru
     file.DestinationFileName = path;
     stored[fread(stored, 1, length, in)] = 0;
     if (fread(&file.Size, 8, 1, in) != 1 || fread(&file.CompressedSize, 8, 1, in) != 1 || fread(&file.CRC32, 4, 1, in) != 1)
-        return callback(global->ErrorCallbackProc, 2, 576, 3, archive, &file, NULL) ? 255 : 6;
+        return error(2, 576, 3, archive, &file, 6);
     const char *dir = extract->DestinationDir ? extract->DestinationDir : "";
     snprintf(path, sizeof path, "%s%s%s", dir, *dir ? "/" : "", stored_name(stored, !extract->ExcludePath));
 
@@ -299,7 +303,7 @@ static int extract_file(FILE *in, sACEExtractStruc *extract, sACEArchiveDataStru
     make_dirs(path);
     FILE *out = fopen(path, "wb");
     if (!out)
-        return callback(global->ErrorCallbackProc, 2, 584, 3, archive, &file, NULL) ? 255 : 7;
+        return error(2, 584, 3, archive, &file, 7);
     if (callback(global->StateCallbackProc, 2, 1040, 3, archive, &file, NULL)) {
         fclose(out);
         return 255;
@@ -337,7 +341,7 @@ static int extract_file(FILE *in, sACEExtractStruc *extract, sACEArchiveDataStru
     inflateEnd(&z);
     fclose(out);
     if (result == 6)
-        return callback(global->ErrorCallbackProc, 2, 576, 3, archive, &file, NULL) ? 255 : 6;
+        return error(2, 576, 3, archive, &file, 6);
     if (result)
         return result;
 
@@ -358,11 +362,11 @@ int ACEExtract(char *archiveName, sACEExtractStruc *extract)
         return 128;
     FILE *in = fopen(archiveName, "rb");
     if (!in)
-        return callback(global->ErrorCallbackProc, 1, 546, 3, &archive, NULL, NULL) ? 255 : 3;
+        return error(1, 546, 3, &archive, NULL, 3);
     if (fread(magic, 1, 8, in) != 8 || memcmp(magic, MAGIC, 8) != 0 || fread(&length, 4, 1, in) != 1
         || fseek(in, length, SEEK_CUR) != 0) {
         fclose(in);
-        return callback(global->ErrorCallbackProc, 1, 556, 3, &archive, NULL, NULL) ? 255 : 10;
+        return error(1, 556, 3, &archive, NULL, 10);
     }
     if (callback(global->StateCallbackProc, 1, 1024, 3, &archive, NULL, NULL)) {
         fclose(in);
