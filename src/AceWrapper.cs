@@ -54,16 +54,21 @@ namespace DorbeVex.Integration.Ace
             var ace = new AceWrap();
             ace.Progress += this.ace_Progress;
 
-            // When init fails nothing is added and no error is raised, so the caller cannot tell a
-            // skipped compression from a finished one.
+            // A failed init or add is thrown after detaching, so the caller can tell a skipped or
+            // failed compression from a finished one.
+            bool success = false;
             if (ace.CallAceInitDll(workingDir))
             {
-                ace.CallAceAdd(finalFile, initialFile, string.Empty, 0, false);
+                success = ace.CallAceAdd(finalFile, initialFile, string.Empty, 0, false);
             }
 
             // Detaching keeps the wrapper from holding this instance after the call; it is skipped
             // if an exception escapes the add.
             ace.Progress -= this.ace_Progress;
+            if (!success)
+            {
+                throw new IOException(string.Format("Error compressing {0} into {1}", initialFile, finalFile));
+            }
         }
 
         /// <summary>
@@ -81,14 +86,19 @@ namespace DorbeVex.Integration.Ace
             ace.Progress += this.ace_Progress;
             // Unlike compression, init here uses the destination folder, and the arguments are not
             // guarded, so empty values reach the native call.
+            bool success = false;
             if (ace.CallAceInitDll(finalDirectory))
             {
-                bool success = ace.CallAceExtract(initialFile, finalDirectory, 0);
-                // A failed extraction is only logged at info level and never thrown, so callers
-                // see it as a normal return.
+                success = ace.CallAceExtract(initialFile, finalDirectory, 0);
+                // A failed extraction is logged here, and a failed init or extraction is thrown
+                // below, so callers do not see it as a normal return.
                 SysLog.Info(success ? "File {0} has been decompressed successfuly" : "Error decompressing {0} file", initialFile);
             }
             ace.Progress -= this.ace_Progress;
+            if (!success)
+            {
+                throw new IOException(string.Format("Error decompressing {0} file", initialFile));
+            }
         }
 
         #endregion

@@ -127,8 +127,8 @@ namespace DorbeVex.Integration.Ace
 
                 var u = new AceWrapper();
                 u.Progress += this.ace_Progress;
-                // A failed extraction inside ExtractFile is logged, not thrown, so this path still
-                // ends in Finished with an empty error message; only exceptions reach the catch.
+                // A failed extraction inside ExtractFile is thrown, so it reaches the catch and ends
+                // in Error with the exception's message.
                 u.ExtractFile(this._archiveFileName, this._destinationDir);
                 // If ExtractFile throws, this unsubscribe is skipped, but the wrapper is local and
                 // is dropped with its handler.

@@ -69,10 +69,12 @@ namespace DorbeVex.Integration.Ace.Tests
             wrapper.ExtractFile(archive, folder);
             Assert.Equal((size, size), progress[progress.Count - 1]);
             Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(this.Extracted(folder, source)));
+
+            Assert.Throws<IOException>(() => wrapper.CompressFile(Path.Combine(this.work, "missing.bin"), archive));
         }
 
         [Fact]
-        public void UncompressProcessFinishesOnArchivesAndOnOtherFiles()
+        public void UncompressProcessFinishesOnArchivesAndFailsOnOtherFiles()
         {
             var source = this.WriteSource();
             var archive = this.Compress(source);
@@ -90,9 +92,9 @@ namespace DorbeVex.Integration.Ace.Tests
 
             process.ArchiveFileName = source;
             process.Start();
-            Assert.Equal(UncompressState.Finished, process.State);
+            Assert.Equal(UncompressState.Error, process.State);
+            Assert.Contains("Error decompressing", process.ErrorMessage);
             Assert.Contains("is not ACE archive", this.Log());
-            Assert.Contains("Error decompressing", this.Log());
         }
 
         [Fact]
@@ -103,7 +105,7 @@ namespace DorbeVex.Integration.Ace.Tests
             bytes[bytes.Length / 2] ^= 0x55;
             File.WriteAllBytes(archive, bytes);
 
-            new AceWrapper().ExtractFile(archive, Path.Combine(this.work, "out"));
+            Assert.Throws<IOException>(() => new AceWrapper().ExtractFile(archive, Path.Combine(this.work, "out")));
             Assert.Contains("Archive file invalid..", this.Log());
             Assert.Contains("Error decompressing", this.Log());
         }
