@@ -884,8 +884,8 @@ namespace DorbeVex.Integration.Ace
 
 			slAdd.MainComment = true;
 			// Must run after CallAceInitDll because it writes into the comment buffer allocated
-			// there. MainComment true makes the library use that buffer.
-			SetCommentBuf("encriptTest");
+			// there. MainComment true makes the library use that buffer, so the comment is empty.
+			SetCommentBuf(string.Empty);
 			slAdd.Solid = true;
 			slAdd.Lock = false;
 			slAdd.RecoveryRecord = false;

@@ -63,6 +63,7 @@ namespace DorbeVex.Integration.Ace.Tests
 
             wrapper.CompressFile(source, archive);
             Assert.Equal((size, size), progress[progress.Count - 1]);
+            Assert.Equal(0, BitConverter.ToInt32(File.ReadAllBytes(archive), 8));
 
             progress.Clear();
             var folder = Path.Combine(this.work, "out");
