@@ -538,9 +538,9 @@ namespace DorbeVex.Integration.Ace
 				case 832:
 					MessageStr = "Do you wish to replace file: " + FileData.SourceFileName; break;
 				case 835:
-					// Writes a text into the library's DecryptPassword field. The next call copies
-					// it back to native memory.
-					MessageStr = FileData.SourceFileName + " has Password "; GlobalData.DecryptPassword = "Enter password to this archive:";
+					// The prompt goes into the message; the library's DecryptPassword field gets the
+					// extraction's empty password, which the next call copies back to native memory.
+					MessageStr = FileData.SourceFileName + " has Password. Enter password to this archive:"; GlobalData.DecryptPassword = string.Empty;
 					// The true argument frees the old marshaled contents at the target before the
 					// new struct is written.
 					Marshal.StructureToPtr(GlobalData, ArchivedFile.GlobalData, true);
