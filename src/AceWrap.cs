@@ -63,9 +63,10 @@ namespace DorbeVex.Integration.Ace
 			// The comment buffer comes from the AllocHGlobal in CallAceInitDll. Calling this
 			// twice, or before that call, frees memory that is not owned.
 			Marshal.FreeHGlobal(DllData.GlobalData.Comment.Buf);
-			// DestroyStructure releases only the marshaled fields inside the block at DllDataPtr.
-			// The block itself, allocated in CallAceInitDll, is not released here.
+			// DestroyStructure releases only the marshaled fields inside the block at DllDataPtr;
+			// the block itself, allocated in CallAceInitDll, is released after it.
 			Marshal.DestroyStructure(DllDataPtr, typeof (UnAceFnc.sACEInitDllStruc));
+			Marshal.FreeHGlobal(DllDataPtr);
 
 		}
 
