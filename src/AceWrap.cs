@@ -47,7 +47,7 @@ namespace DorbeVex.Integration.Ace
 		/// <param name="CommentStr"></param>
 		public void SetCommentBuf(string CommentStr)
 		{
-			// Writes the whole fixed 32768-character field of CommentStrHelperStruc into the
+			// Writes the whole fixed COMMENTBUFSIZE-character field of CommentStrHelperStruc into the
 			// buffer that CallAceInitDll allocates, so that buffer must exist first and must be at
 			// least COMMENTBUFSIZE bytes. The final false means nothing already in the buffer is
 			// freed before the write.
@@ -111,8 +111,7 @@ namespace DorbeVex.Integration.Ace
 		/// <returns></returns>
 		public bool FileExists(string FileName)
 		{
-			FileInfo f = new FileInfo(FileName);
-			return f.Exists;
+			return new FileInfo(FileName).Exists;
 		}
 
 		/// <summary>
@@ -907,11 +906,11 @@ namespace DorbeVex.Integration.Ace
 		public struct CommentStrHelperStruc
 		{
 			/// <summary>
-			/// SizeConst is counted in characters and must match COMMENTBUFSIZE. With the default
-			/// ANSI charset, 32768 characters take 32768 bytes, which exactly fills the buffer. A
-			/// longer string is cut to fit.
+			/// SizeConst is counted in characters. With the default ANSI charset, COMMENTBUFSIZE
+			/// characters take COMMENTBUFSIZE bytes, which exactly fills the buffer. A longer
+			/// string is cut to fit.
 			/// </summary>
-			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32768)]
+			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = COMMENTBUFSIZE)]
 			public string Str;
 		}
 	}
