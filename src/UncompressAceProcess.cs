@@ -125,14 +125,14 @@ namespace DorbeVex.Integration.Ace
                 this._state = UncompressState.Uncompressing;
                 this.OnStarting();
 
-                var u = new AceWrapper();
-                u.Progress += this.ace_Progress;
+                var wrapper = new AceWrapper();
+                wrapper.Progress += this.ace_Progress;
                 // A failed extraction inside ExtractFile is thrown, so it reaches the catch and ends
                 // in Error with the exception's message.
-                u.ExtractFile(this._archiveFileName, this._destinationDir);
+                wrapper.ExtractFile(this._archiveFileName, this._destinationDir);
                 // If ExtractFile throws, this unsubscribe is skipped, but the wrapper is local and
                 // is dropped with its handler.
-                u.Progress -= this.ace_Progress;
+                wrapper.Progress -= this.ace_Progress;
 
                 // State and message are set before the finally block so Finished handlers read the
                 // final outcome.
